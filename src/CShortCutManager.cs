@@ -5,6 +5,15 @@ using System.IO;
 namespace DeploymentWizard
 {
     /// <summary>
+    /// Places where a shortcut is made
+    /// </summary>
+    public enum EShortCutAt { DESKTOP, QUICK_LAUNCH, START_UP, PROGRAMS }
+    /// <summary>
+    /// Programs a shortcut points to
+    /// </summary>
+    public enum EShortCutFor { UPGRADE_ANGEL, WRENCH_ENT }
+
+    /// <summary>
     /// Manages shortcuts
     /// </summary>
     public static class CShortCutManager

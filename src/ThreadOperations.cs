@@ -11,6 +11,15 @@ using System.IO.Compression;
 namespace DeploymentWizard
 {
     /// <summary>
+    /// VI_REGISTER values: COM components are registered with regsvr32
+    /// </summary>
+    public enum eRegisterType { COM = 1 }
+    /// <summary>
+    /// FILE_TYPE values: RESX files carry a file version
+    /// </summary>
+    public enum eFileType { RESX = 2 }
+
+    /// <summary>
     /// This class does all major operation like download, Un-Install, Refresh, etc..
     /// </summary>
     public class ThreadOperations

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using DataBaseManager.Dataset;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
 using System.Data;
+using DataBaseManager.Dataset;
 using System.IO;
 using Microsoft.Win32;
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Data;
+using DataBaseManager.Dataset;
 
 namespace DeploymentWizard
 {
@@ -212,7 +213,6 @@ namespace DeploymentWizard
 				this.Size = new Size(386,151);
 				gbxInstall.Visible=true;
 				SearchServer();
-				string sSystem32Path = System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
 				sInstallingDrive = GetInstallingDrive();
 				// With no second fixed drive, the default target goes on C:.
 				if (sInstallingDrive.Length == 0) sInstallingDrive = "C:\\";
