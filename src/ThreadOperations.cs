@@ -687,7 +687,7 @@ namespace DeploymentWizard
                             File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + dr["VI_TARGET_PATH"].ToString() + "\\" + dr["VI_COMPONENT"].ToString());
                         RefreshControls(i, iEnd, 0, "Removing..." + dr["VI_COMPONENT"].ToString());
                     }
-                    File.Delete(CConstants.IDS_STARTUP_PATH + "\\Wrenchconfig.xml");
+                    File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML);
                     File.Delete(CConstants.IDS_STARTUP_PATH + "\\Version.xml");
                     UpdateRegistry(false);
                     RefreshControls(0, 0, 1, "Successfully uninstalled Wrench Enterprise.");

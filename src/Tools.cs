@@ -2220,7 +2220,7 @@ namespace DeploymentWizard
                         return 2;
                 }
 
-                if (sAssemblyServerVersion[4].Length > 1 && sAssemblyServerVersion[4].Substring(0, 1) == "A")
+                if (sAssemblyServerVersion.Length > 4 && sAssemblyServerVersion[4].Length > 1 && sAssemblyServerVersion[4].Substring(0, 1) == "A")
                 {
                     if (sAssemblyClientVersion[4].Length == 1 || sAssemblyClientVersion[4].Substring(0, 1) != "A")
                         return -1;

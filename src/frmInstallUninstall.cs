@@ -67,7 +67,7 @@ namespace DeploymentWizard
                     // The arguments are passed on in the same order they came in, current then
                     // total. WindowRefresher declares total first, but Invoke binds them by
                     // position, so the values still land correctly.
-                    this.Invoke(oUpdater, new object[] { iCurrent, iTotal, iStatus, sFileName});
+                    lblDownLoad.Invoke(oUpdater, new object[] { iCurrent, iTotal, iStatus, sFileName});
                 }
                 else
                 {
@@ -312,7 +312,7 @@ namespace DeploymentWizard
                             iRetVal = Cryptography.Encrypt_String(sProxyURL, ref sCryptProxyURL, ref sErr);
                             iRetVal = Cryptography.Encrypt_String(sProxyUserName, ref sCryptProxyName, ref sErr);
                             iRetVal = Cryptography.Encrypt_String(sProxyPassword, ref sCryptProxyPwd, ref sErr);
-                            sConfigFile = CConstants.IDS_STARTUP_PATH + "\\Wrenchconfig.xml";
+                            sConfigFile = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
                             iRetVal = Manager.WriteData("SERVER", "SERVER_URL", sCryptURL, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("SERVER", "PROXY_URL", sCryptProxyURL, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("SERVER", "PROXY_USER_NAME", sCryptProxyName, sConfigFile, ref sErr);

@@ -140,7 +140,7 @@ namespace DeploymentWizard
                 if(lblCaption.InvokeRequired)
                 {
                     frmSplash.WindowRefresher oRefresh = new frmSplash.WindowRefresher(this.RefreshControls);
-                    this.Invoke(oRefresh,new object[]{iCurrent,iTotal,iStatus,sFileName});
+                    lblCaption.Invoke(oRefresh,new object[]{iCurrent,iTotal,iStatus,sFileName});
                 }
                 else
                 {
@@ -492,7 +492,7 @@ namespace DeploymentWizard
                         iRetVal = Cryptography.Encrypt_String(sProxyPassword, ref sEncrypted_PROXY_PASSWORD, ref sErr);
 
                         // write into Config file
-                        sCommonPath = CConstants.IDS_STARTUP_PATH + "\\Wrenchconfig.xml";
+                        sCommonPath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
                         iRetVal = Manager.WriteData("SERVER", "SERVER_URL", sEncrypted_URL, sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("SERVER", "PROXY_URL", sEncrypted_PROXYURL, sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("SERVER", "PROXY_USER_NAME", sEncrypted_PROXY_USERNAME, sCommonPath, ref sErr);
@@ -583,7 +583,7 @@ namespace DeploymentWizard
 
                     }
                     retVal = Cryptography.Encrypt_String(sEXT_Server_URL, ref sEncrypted, ref sErr);
-                    sCommonPath = CConstants.IDS_STARTUP_PATH + "\\Wrenchconfig.xml";
+                    sCommonPath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
                     retVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncrypted, sCommonPath, ref sErr);
                 }
 

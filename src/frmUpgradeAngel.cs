@@ -375,7 +375,7 @@ namespace DeploymentWizard
 
 		#region database methods. 
 		/// <summary>
-		/// Every value is encrypted before it is written to Wrenchconfig.xml in the target folder.
+		/// Every value is encrypted before it is written to WrenchConfig.xml in the target folder.
 		/// The AUTHENTICATION entries for login and debug are reset to empty.
 		/// </summary>
 		private bool SaveXML()
@@ -422,7 +422,7 @@ namespace DeploymentWizard
 				// An empty target leaves the path empty, so no file name is appended.
 				sCompletePath = txtTarget.Text;
 				if (sCompletePath != string.Empty) 
-					sCompletePath += "\\Wrenchconfig.xml";
+					sCompletePath += "\\" + CConstants.IDS_CONFIG_XML;
 
 				//Write the encrypted server URL in WrenchConfig.xml file
 				iRetVal = Manager.WriteData("SERVER","SERVER_URL", sEncryptedServerURL, sCompletePath, ref sErrorMessage);
@@ -526,7 +526,7 @@ namespace DeploymentWizard
 
                         // Same file as SaveXML, because btnInstall set IDS_STARTUP_PATH to the
                         // target folder.
-                        sCompletePath = CConstants.IDS_STARTUP_PATH + "\\Wrenchconfig.xml";
+                        sCompletePath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
 
 						iRetVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncryptPublicServerURL, sCompletePath, ref sErr);
 					}
