@@ -113,10 +113,7 @@ namespace UpgradeAngel.Tests
             {
                 StandIn.FocusWindow();
                 StandIn.Xdo("key ctrl+a ctrl+c");
-                ProcessStartInfo oInfo = new ProcessStartInfo("xclip", "-o -selection clipboard");
-                oInfo.UseShellExecute = false;
-                oInfo.RedirectStandardOutput = true;
-                Assert.Equal(sDeadUrl, Process.Start(oInfo).StandardOutput.ReadToEnd());
+                Assert.Equal(sDeadUrl, StandIn.Tool("xclip", "-o -selection clipboard"));
             }
             finally
             {

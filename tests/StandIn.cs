@@ -29,9 +29,7 @@ namespace UpgradeAngel.Tests
         /// <summary>Runs SQL on the stand-in's database.</summary>
         public static void Sql(string sSql)
         {
-            Process oProcess = Process.Start("sqlite3", Path.Combine(Root, "stubs", "WrenchServer", "wrench.db") + " \"" + sSql + "\"");
-            oProcess.WaitForExit();
-            Assert.Equal(0, oProcess.ExitCode);
+            Tool("sqlite3", Path.Combine(Root, "stubs", "WrenchServer", "wrench.db") + " \"" + sSql + "\"");
         }
 
         public static string NewFolder()
@@ -67,16 +65,23 @@ namespace UpgradeAngel.Tests
             Finish(Start(sMedia, ""), 120);
         }
 
-        /// <summary>Runs xdotool on the X display and returns what it printed.</summary>
-        public static string Xdo(string vsArgs)
+        /// <summary>Runs a command-line tool to its successful end and returns what it printed.</summary>
+        public static string Tool(string vsProgram, string vsArgs)
         {
-            ProcessStartInfo oInfo = new ProcessStartInfo("xdotool", vsArgs);
+            ProcessStartInfo oInfo = new ProcessStartInfo(vsProgram, vsArgs);
             oInfo.UseShellExecute = false;
             oInfo.RedirectStandardOutput = true;
             Process oProcess = Process.Start(oInfo);
             string sOut = oProcess.StandardOutput.ReadToEnd();
-            Assert.True(oProcess.WaitForExit(60000), "xdotool " + vsArgs);
-            return sOut.Trim();
+            Assert.True(oProcess.WaitForExit(60000), vsProgram + " " + vsArgs);
+            Assert.Equal(0, oProcess.ExitCode);
+            return sOut;
+        }
+
+        /// <summary>Runs xdotool on the X display and returns what it printed.</summary>
+        public static string Xdo(string vsArgs)
+        {
+            return Tool("xdotool", vsArgs).Trim();
         }
 
         /// <summary>Waits for the program's window and gives it the keyboard.</summary>
