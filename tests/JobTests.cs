@@ -13,6 +13,7 @@ namespace UpgradeAngel.Tests
     /// </summary>
     public class JobTests
     {
+        private const string NET_FRAMEWORK_4 = "/etc/mono/registry/LocalMachine/software/microsoft/net framework setup/ndp/v4";
         private const string REGISTRY_ENTRY = "/etc/mono/registry/LocalMachine/software/microsoft/windows/currentversion/uninstall/upgrade angel - wrench ent.net";
 
         /// <summary>
@@ -148,6 +149,27 @@ namespace UpgradeAngel.Tests
             Process oClient = Process.Start("sleep", "600");
             StandIn.Finish(StandIn.Start(sTarget, oClient.Id.ToString()), 60);
             Assert.True(oClient.WaitForExit(5000));
+        }
+
+        [Fact]
+        public void NetFramework4Missing_UpdateCheckRunsItsInstallerThroughCmdThenStartsTheClient()
+        {
+            string sTarget = StandIn.NewFolder();
+            StandIn.InstallFromIni(sTarget);
+            string sPath = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(StandIn.Root, "stubs", "Windows") + ":" + sPath);
+            Directory.Delete(NET_FRAMEWORK_4, true);
+            try
+            {
+                StandIn.Finish(StandIn.Start(sTarget, ""), 60);
+                Assert.True(Directory.Exists(NET_FRAMEWORK_4));
+                Assert.Equal(2, File.ReadAllLines(Path.Combine(sTarget, "WrenchENT.started")).Length);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", sPath);
+                Directory.CreateDirectory(NET_FRAMEWORK_4);
+            }
         }
 
         [Fact]

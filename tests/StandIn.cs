@@ -39,7 +39,7 @@ namespace UpgradeAngel.Tests
             return sDir;
         }
 
-        /// <summary>Starts the built program (a copy of it in vsFolder) under mono.</summary>
+        /// <summary>Starts the built program (a copy of it in vsFolder) under mono, from vsFolder.</summary>
         public static Process Start(string vsFolder, string vsArgs)
         {
             string sExe = Path.Combine(vsFolder, "UpgradeAngel.exe");
@@ -47,6 +47,7 @@ namespace UpgradeAngel.Tests
                 File.Copy(Path.Combine(Root, "src", "bin", "UpgradeAngel.exe"), sExe);
             ProcessStartInfo oInfo = new ProcessStartInfo("mono", "\"" + sExe + "\" " + vsArgs);
             oInfo.UseShellExecute = false;
+            oInfo.WorkingDirectory = vsFolder;
             oInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(oInfo);
         }

@@ -13,6 +13,7 @@ INSERT INTO VERSION_INDEX VALUES (5, 'CadLink.dll', '', '\CLIENT_FILES\CadLink.d
 INSERT INTO VERSION_INDEX VALUES (6, 'Intro.wmv', 'Videos', '\CLIENT_FILES\Intro.wmv', 1, '1', 5, 0, 1, 0);
 INSERT INTO VERSION_INDEX VALUES (7, 'UpgradeAngel.exe', '', '\CLIENT_FILES\UpgradeAngel.exe', 1, '1.0.0.0', 2, 0, 1, 0);
 INSERT INTO VERSION_INDEX VALUES (8, 'Obsolete.dll', '', '\CLIENT_FILES\Obsolete.dll', 1, '1', 5, 0, -1, 0);
+INSERT INTO VERSION_INDEX VALUES (9, 'en_.net_framework_4_full_x86_x64_508940.exe', '', '\CLIENT_FILES\en_.net_framework_4_full_x86_x64_508940.exe', 1, '1', 5, 0, 1, 0);
 
 CREATE TABLE CONFIG_INTEGRATION_DTL (DLL_NAME TEXT);
 INSERT INTO CONFIG_INTEGRATION_DTL VALUES ('ErpLink.dll');

@@ -21,9 +21,11 @@ stop
 rm -rf vault TEMP wrench.db "$RUN"
 mkdir -p vault/CLIENT_FILES/X64 vault/CLIENT_FILES/X86 TEMP "$RUN"
 
-# The vault: the client program stand-in for both platforms and plain data files.
+# The vault: the client program stand-in for both platforms, the .NET 4 installer stand-in
+# and plain data files.
 mcs -nologo -out:vault/CLIENT_FILES/X64/WrenchENT.exe WrenchENT.cs
 cp vault/CLIENT_FILES/X64/WrenchENT.exe vault/CLIENT_FILES/X86/
+mcs -nologo -out:vault/CLIENT_FILES/en_.net_framework_4_full_x86_x64_508940.exe ../Windows/NetFramework4Setup.cs
 seq 1 400 | sed 's/^/Readme line /' > vault/CLIENT_FILES/Readme.txt
 echo "How to use the client program." > vault/CLIENT_FILES/Guide.txt
 echo "ERP integration component" > vault/CLIENT_FILES/ErpLink.dll
