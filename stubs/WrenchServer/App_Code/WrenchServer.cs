@@ -22,7 +22,7 @@ public class WrenchServer : WebService
         return Path.Combine(Site, sPath.Replace('\\', '/'));
     }
 
-    // Temporary copies live in TEMP/, which nginx serves as plain files.
+    // Temporary copies live in TEMP/ (server.sh makes it), which nginx serves as plain files.
     private static string TempFile(string sPath)
     {
         return Path.Combine(Site, "TEMP", Path.GetFileName(sPath.Replace('\\', '/')));
@@ -103,7 +103,6 @@ public class WrenchServer : WebService
     [WebMethod]
     public int GetTempFilePath(string vsToken, int iMode, string vsExtension, ref string rsTempFileName, ref string rsErr)
     {
-        Directory.CreateDirectory(Path.Combine(Site, "TEMP"));
         rsTempFileName = TempFile(Guid.NewGuid().ToString("N") + ".tmp");
         return 1;
     }
