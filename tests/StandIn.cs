@@ -88,7 +88,7 @@ namespace UpgradeAngel.Tests
         /// <summary>Waits for the program's window and gives it the keyboard.</summary>
         public static void FocusWindow()
         {
-            Xdo("windowfocus --sync " + Xdo("search --sync --name \"^Upgrade Angel$\"").Split('\n')[0]);
+            Xdo("windowfocus --sync " + Xdo("search --sync --onlyvisible --name \"^Upgrade Angel$\"").Split('\n')[0]);
         }
 
         public static void WaitFor(Func<bool> vfCondition)
