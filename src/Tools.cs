@@ -308,6 +308,15 @@ namespace DeploymentWizard
             catch (Exception ex)
             {
                 sErr = ex.Message;
+                try
+                {
+                    encStream.Close();
+                }
+                catch
+                {
+                }
+                fsEncrypted.Close();
+                fsInput.Close();
                 return -1;
             }
             encStream.Close();
@@ -372,6 +381,15 @@ namespace DeploymentWizard
             catch (Exception ex)
             {
                 sErr = ex.Message;
+                try
+                {
+                    decStream.Close();
+                }
+                catch
+                {
+                }
+                fsDecrypted.Close();
+                fsread.Close();
                 return -1;
             }
             decStream.Close();
@@ -407,6 +425,11 @@ namespace DeploymentWizard
                         {
                             goto L0;
                         }
+                    }
+                    else
+                    {
+                        rsErr = ex.Message;
+                        goto L0;
                     }
                 }
                 catch (Exception ex1)
@@ -750,6 +773,7 @@ namespace DeploymentWizard
                 iRet = CreateToken(ref sToken, ref rsErr);
                 if (!iRet.Equals(1))
                 {
+                    sourceFileStream.Close();
                     return -1;
                 }
                 #region "Put file in vault"
@@ -759,6 +783,7 @@ namespace DeploymentWizard
                 iRet = oTools.PutFile(sToken, vsTargetPath, fileBytes, ref rsErr);
                 if (iRet == -1)
                 {
+                    sourceFileStream.Close();
                     return -1;
                 }
                 #endregion "Put file in vault"
@@ -1090,13 +1115,13 @@ namespace DeploymentWizard
             {
                 try
                 {
+                    if (outputStream != null) outputStream.Close();
+                    if (response != null) response.Close();
+                    if (inputStream != null) inputStream.Close();
                     if (sTempFileName != string.Empty)
                     {
                         objWrenchServer.KillFile(vsToken, sTempFileName, ref sFileName);
                     }
-                    if (outputStream != null) outputStream.Close();
-                    if (response != null) response.Close();
-                    if (inputStream != null) inputStream.Close();
                 }
                 catch (Exception)
                 {
@@ -1583,6 +1608,15 @@ namespace DeploymentWizard
                     sReadLine = oStreamReader.ReadLine();
                 }
 
+                // The lines after the first blank line are copied as they are.
+                while (sReadLine != null)
+                {
+                    oStreamWriter = new StreamWriter(sTempFilePath, true);
+                    oStreamWriter.WriteLine(sReadLine);
+                    oStreamWriter.Close();
+                    sReadLine = oStreamReader.ReadLine();
+                }
+
                 if (iFound == 0)
                 {
                     rsErr = "Specified KEY not found!";
@@ -1602,7 +1636,7 @@ namespace DeploymentWizard
                 oStreamReader.Close();
 
                 oStreamWriter = new StreamWriter(sFILE_PATH);
-                oStreamWriter.WriteLine(sReadLine);
+                oStreamWriter.Write(sReadLine);
                 oStreamWriter.Close();
             }
 
@@ -1789,6 +1823,15 @@ namespace DeploymentWizard
                     sReadLine = oStreamReader.ReadLine();
                 }
 
+                // The lines after the first blank line are copied as they are.
+                while (sReadLine != null)
+                {
+                    oStreamWriter = new StreamWriter(sTempFilePath, true);
+                    oStreamWriter.WriteLine(sReadLine);
+                    oStreamWriter.Close();
+                    sReadLine = oStreamReader.ReadLine();
+                }
+
                 if (iFound == 0)
                 {
                     rsErr = "Specified KEY not found!";
@@ -1808,7 +1851,7 @@ namespace DeploymentWizard
                 oStreamReader.Close();
 
                 oStreamWriter = new StreamWriter(sFILE_PATH);
-                oStreamWriter.WriteLine(sReadLine);
+                oStreamWriter.Write(sReadLine);
                 oStreamWriter.Close();
             }
 
@@ -2136,7 +2179,7 @@ namespace DeploymentWizard
                 DateTime dtBefore = DateTime.Now;
                 TimeSpan TimeDiff = dtBefore - mdtDiaStart;
 
-                sMessage = "\r\n" + sMessage + "\t" + mdtDiaStart.ToString() + "\t" + dtBefore.ToString() + "\t" + TimeDiff.Milliseconds.ToString();
+                sMessage = "\r\n" + sMessage + "\t" + mdtDiaStart.ToString() + "\t" + dtBefore.ToString() + "\t" + TimeDiff.TotalMilliseconds.ToString();
                 File.AppendAllText(sAppPath + "//UpgradeDiaResult.txt", sMessage);
                 mdtDiaStart = DateTime.Now;
             }

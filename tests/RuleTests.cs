@@ -59,6 +59,27 @@ namespace UpgradeAngel.Tests
         }
 
         [Fact]
+        public void SetPrivateProfileString_ChangesTheKeyAndKeepsTheSectionsAfterABlankLine()
+        {
+            string sPath = Path.Combine(StandIn.NewFolder(), "Wrench.ini"), sErr = "";
+            File.WriteAllText(sPath, "[INSTALLATION]\nTARGET=/a\n\n[SERVER]\nURL=old\n\n[PROXY]\nPROXYURL=\n");
+            Assert.Equal(1, new Tools().SetPrivateProfileString("SERVER", "URL", "new", sPath, ref sErr));
+            Assert.Equal("[INSTALLATION]\nTARGET=/a\n\n[SERVER]\nURL=new\n\n[PROXY]\nPROXYURL=\n", File.ReadAllText(sPath));
+        }
+
+        [Fact]
+        public void GetServerList_ServerNotAnswering_Fails()
+        {
+            Tools oTools = new Tools();
+            oTools.ServerURL = "http://127.0.0.1:9/WrenchServer.asmx";
+            oTools.Initilise();
+            DataSet oServers = null;
+            string sErr = "";
+            Assert.Equal(-1, oTools.GetServerList(ref oServers, ref sErr));
+            Assert.NotEqual("", sErr);
+        }
+
+        [Fact]
         public void Cryptography_RoundTripsText_KeepsEmpty_RefusesPlainText()
         {
             string sCipher = "", sPlain = "", sErr = "";
