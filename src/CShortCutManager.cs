@@ -170,9 +170,9 @@ namespace DeploymentWizard
             }
             catch
             {
-                // On any error it reports that the shortcut exists and leaves roLinkFileInfo
-                // unchanged.
-                return true;
+                // On any error it reports that the shortcut does not exist and leaves
+                // roLinkFileInfo unchanged.
+                return false;
             }
             finally
             {

@@ -97,7 +97,7 @@ namespace DeploymentWizard
         private static bool bIsUnIstall = false;
 
         /// <summary>
-        /// Written only by the UNINSTALL setter and never read here.
+        /// Backs the UNINSTALL property.
         /// </summary>
         private static bool bUnInstall = false;
         
@@ -120,9 +120,7 @@ namespace DeploymentWizard
         /// </summary>
         public static bool UNINSTALL
         {
-            // The getter reads bIsUnIstall while the setter writes bUnInstall, so a value that is
-            // set is not returned by the getter.
-            get { return bIsUnIstall; }
+            get { return bUnInstall; }
             set { bUnInstall = value; }
         }
 
@@ -148,9 +146,9 @@ namespace DeploymentWizard
         /// <param name="lpszLongPath">Long path</param>
         /// <param name="lpszShortPath">short path for the corresponding long path</param>
         /// <param name="cchBuffer">Size of the short path buffer</param>
-        /// <returns>long: Length of the short path</returns>
+        /// <returns>int: Length of the short path</returns>
         [DllImport("kernel32.Dll")]
-        private static extern long GetShortPathName(string lpszLongPath, System.Text.StringBuilder lpszShortPath, long cchBuffer);
+        private static extern int GetShortPathName(string lpszLongPath, System.Text.StringBuilder lpszShortPath, int cchBuffer);
 
         /// <summary>
         /// Reads and sets whether the Config file is created by client launching or not.
@@ -713,9 +711,8 @@ namespace DeploymentWizard
         {
             try
             {
-                // Both the major version must be above 4 and the minor version above 0, so
-                // versions with minor 0 are skipped as well.
-                if (!(Environment.OSVersion.Version.Major > 4 & Environment.OSVersion.Version.Minor > 0))
+                // Versions before 5.1 have no themes.
+                if (Environment.OSVersion.Version < new Version(5, 1))
                     return false;
 
                 string fileFullPath = DeleteSlashesAtEnd(Application.StartupPath) + "\\" + CConstants.IDS_UPGRADE_WIZARD_XP_MANIFEST;
@@ -749,7 +746,10 @@ namespace DeploymentWizard
             {
                 localMachine = Microsoft.Win32.Registry.LocalMachine;
                 HKLMKey = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + CConstants.IDS_APPLICATION_CAPTION);
-                return (HKLMKey!=null);
+                if (HKLMKey == null)
+                    return false;
+                HKLMKey.Close();
+                return true;
             }
             catch
             {
@@ -877,7 +877,8 @@ namespace DeploymentWizard
                     bMultipleInstance = false;
                 sTempDirPath = System.IO.Path.GetTempPath();
                 // From a read-only folder, the executable and its config are copied to the temp
-                // folder and that copy is started. This instance still returns true and goes on.
+                // folder and that copy is started in place of this instance, which returns false.
+                // If the copy can't be started, this instance goes on.
                 if (IsPathReadOnly(Application.StartupPath, false))
                 {
                     //
@@ -898,6 +899,7 @@ namespace DeploymentWizard
                             File.Delete(sTempDirPath + "\\" + CConstants.IDS_UPGRADE_WIZARD + ".exe");
                         File.Copy(Application.ExecutablePath, sTempDirPath + "\\" + CConstants.IDS_UPGRADE_WIZARD + ".exe");
                         Process.Start(sTempDirPath + "\\" + CConstants.IDS_UPGRADE_WIZARD + ".exe");
+                        return false;
                     }
                     catch
                     {

@@ -521,8 +521,11 @@ namespace DeploymentWizard
                         }
                     }
                 }
-                catch
+                catch (Exception exRegister)
                 {
+                    iError = 1;
+                    RefreshControls(iStart, iEnd, -1, "Error(" + exRegister.Message + ")");
+                    return;
                 }
                 sqlQry[0] = "*,Select * From VERSION_INDEX WHERE VI_IS_ESSENTIAL = -1 AND IS_COMPONENT<>2  Order By VI_COMPONENT"; // Use *,
                 iOperation = oTools.GetData(oTools.Native, sqlQry, ref oDsEssential, ref sErr);
@@ -683,6 +686,8 @@ namespace DeploymentWizard
                             continue;
                         if (dr["VI_TARGET_PATH"].ToString() == string.Empty)
                             File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + dr["VI_COMPONENT"].ToString());
+                        else if (dr["VI_TARGET_PATH"].ToString().Substring(1, 1) == ":")
+                            File.Delete(dr["VI_TARGET_PATH"].ToString() + "\\" + dr["VI_COMPONENT"].ToString());
                         else
                             File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + dr["VI_TARGET_PATH"].ToString() + "\\" + dr["VI_COMPONENT"].ToString());
                         RefreshControls(i, iEnd, 0, "Removing..." + dr["VI_COMPONENT"].ToString());
@@ -766,6 +771,7 @@ namespace DeploymentWizard
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -823,6 +829,10 @@ namespace DeploymentWizard
             catch
             {
             }
+            finally
+            {
+                service.Dispose();
+            }
         }
         public static int StopService(string serviceName, int timeoutMilliseconds)
         {
@@ -833,11 +843,15 @@ namespace DeploymentWizard
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
                 service.Stop();
-                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                 ret = 1;
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
             }
             catch
             {
+            }
+            finally
+            {
+                service.Dispose();
             }
             return ret;
         }

@@ -123,6 +123,29 @@ namespace UpgradeAngel.Tests
         }
 
         [Fact]
+        public void StartedFromReadOnlyFolder_HandsOverToItsCopyInTheTempFolder()
+        {
+            string sMedia = StandIn.NewFolder(), sTemp = StandIn.NewFolder(), sCipher = "", sErr = "";
+            Cryptography.Encrypt_String(StandIn.Url, ref sCipher, ref sErr);
+            Manager.WriteData("SERVER", "SERVER_URL", sCipher, Path.Combine(sMedia, CConstants.IDS_CONFIG_XML), ref sErr);
+            File.Copy(Path.Combine(StandIn.Root, "src", "bin", "UpgradeAngel.exe"), Path.Combine(sMedia, "UpgradeAngel.exe"));
+            StandIn.Tool("mount", "--bind " + sMedia + " " + sMedia);
+            string sTmpDir = Environment.GetEnvironmentVariable("TMPDIR");
+            Environment.SetEnvironmentVariable("TMPDIR", sTemp);
+            try
+            {
+                StandIn.Tool("mount", "-o remount,bind,ro " + sMedia);
+                StandIn.Finish(StandIn.Start(sMedia, ""), 30);
+                StandIn.WaitFor(() => File.Exists(Path.Combine(sTemp, "WrenchENT.started")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TMPDIR", sTmpDir);
+                StandIn.Tool("umount", "-l " + sMedia);
+            }
+        }
+
+        [Fact]
         public void Uninstall_RemovesComponentsConfigVersionFileAndRegistryEntry()
         {
             string sTarget = StandIn.NewFolder();
