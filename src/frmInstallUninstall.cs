@@ -59,15 +59,15 @@ namespace DeploymentWizard
             try
             {
                 // The worker thread calls this method through the WindowRefresh event. Control
-                // access is marshalled back to the UI thread with a synchronous Invoke, so the
-                // worker waits until the labels have been redrawn.
+                // access is posted to the UI thread with BeginInvoke, so the worker does not wait
+                // for the UI thread, which may be waiting for the worker to end.
                 if ((lblDownLoad.InvokeRequired || lblFileCount.InvokeRequired))
                 {
                     WindowRefresher oUpdater = new WindowRefresher(RefreshControls);
                     // The arguments are passed on in the same order they came in, current then
-                    // total. WindowRefresher declares total first, but Invoke binds them by
+                    // total. WindowRefresher declares total first, but BeginInvoke binds them by
                     // position, so the values still land correctly.
-                    lblDownLoad.Invoke(oUpdater, new object[] { iCurrent, iTotal, iStatus, sFileName});
+                    lblDownLoad.BeginInvoke(oUpdater, new object[] { iCurrent, iTotal, iStatus, sFileName});
                 }
                 else
                 {
@@ -174,6 +174,8 @@ namespace DeploymentWizard
             string sCryptProxyURL = string.Empty;
             string sCryptProxyName = string.Empty;
             string sCryptProxyPwd = string.Empty;
+            string sCryptServerID = string.Empty;
+            string sCryptServerName = string.Empty;
             string sConfigFile = string.Empty;
 
             string sPlainTextURL = string.Empty;
@@ -312,8 +314,11 @@ namespace DeploymentWizard
                             iRetVal = Cryptography.Encrypt_String(sProxyURL, ref sCryptProxyURL, ref sErr);
                             iRetVal = Cryptography.Encrypt_String(sProxyUserName, ref sCryptProxyName, ref sErr);
                             iRetVal = Cryptography.Encrypt_String(sProxyPassword, ref sCryptProxyPwd, ref sErr);
+                            iRetVal = Cryptography.Encrypt_String(oTools.ServerID.ToString(), ref sCryptServerID, ref sErr);
+                            iRetVal = Cryptography.Encrypt_String(sServerName, ref sCryptServerName, ref sErr);
                             sConfigFile = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
                             iRetVal = Manager.WriteData("SERVER", "SERVER_URL", sCryptURL, sConfigFile, ref sErr);
+                            iRetVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sCryptPublicURL, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("SERVER", "PROXY_URL", sCryptProxyURL, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("SERVER", "PROXY_USER_NAME", sCryptProxyName, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("SERVER", "PROXY_PASSWORD", sCryptProxyPwd, sConfigFile, ref sErr);
@@ -322,8 +327,8 @@ namespace DeploymentWizard
                             iRetVal = Manager.WriteData("AUTHENTICATION", "REMEMBER_ME", "", sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("AUTHENTICATION", "LOGIN_NAME", "", sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("AUTHENTICATION", "PASSWORD", "", sConfigFile, ref sErr);
-                            iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_ID", oTools.ServerID.ToString(), sConfigFile, ref sErr);
-                            iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_NAME", sServerName, sConfigFile, ref sErr);
+                            iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_ID", sCryptServerID, sConfigFile, ref sErr);
+                            iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_NAME", sCryptServerName, sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("AUTHENTICATION", "DEBUG_MODE", "", sConfigFile, ref sErr);
                             iRetVal = Manager.WriteData("AUTHENTICATION", "DEBUG_STATUS", "", sConfigFile, ref sErr);
 
@@ -461,8 +466,7 @@ namespace DeploymentWizard
                         return;
                     // Setting this shared flag asks the worker to stop. Join then blocks the UI
                     // thread until it returns, so the worker must check the flag, and it must not
-                    // need the UI thread to finish. A RefreshControls Invoke made during the Join
-                    // cannot run until the Join ends.
+                    // need the UI thread to finish; its RefreshControls calls are only posted.
                     CConstants.ABORT_OPERATION = 1;
                     Thrd.Join();
                 }

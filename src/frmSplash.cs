@@ -155,8 +155,8 @@ namespace DeploymentWizard
                         // Check whether .Net framework 4 is already installed in the system or not.
                         RegistryKey oKeyPresent = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\NET Framework Setup\NDP\v4");
 
-                        // If the v4 key is missing and the installer file is also absent, nothing
-                        // is started and the timer is not enabled, so the splash stays open.
+                        // If the v4 key is missing and the installer file is also absent, the
+                        // failure is logged and View Log and Cancel are shown.
                         if (oKeyPresent == null) // .Net framework 4 is not present in the system
                         {
                             string sFramework4 = string.Empty;
@@ -168,11 +168,12 @@ namespace DeploymentWizard
                                 lblCaption.Text = "Installing latest .Net framework.Please wait...";
                                 lblCaption.Refresh();
                                 this.Refresh();
-                                // The extension is removed before the name is handed to cmd.exe.
-                                // cmd then resolves the bare name through the current directory
-                                // and the executable search path.
+                                // The extension is removed before the name is handed to cmd.exe,
+                                // which runs in the startup folder and so finds the installer there
+                                // first.
                                 sFramework4 = Path.GetFileNameWithoutExtension(sFramework4);
                                 p.StartInfo.FileName = "cmd.exe";
+                                p.StartInfo.WorkingDirectory = CConstants.IDS_STARTUP_PATH;
                                 string s = sFramework4;
                                 string install = @"/passive";
                                 // Example: this builds " /c
@@ -191,6 +192,7 @@ namespace DeploymentWizard
                                 // Blocks until setup exits. The redirected streams are never read.
                                 p.WaitForExit();
                                 int i = p.ExitCode;
+                                p.Close();
 
                                 // Each non-zero exit code below shows its own message and sets
                                 // sErr. Any code not listed falls through to the generic failure
@@ -234,7 +236,7 @@ namespace DeploymentWizard
                                     MessageBox.Show("A restart is required to complete the installation.", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "A restart is required to complete the installation.";
                                 }
-                                else if (i == 3010)
+                                else if (i == 3010 || i == 1641)
                                 {
                                     MessageBox.Show("A restart is required to complete the installation.", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "A restart is required to complete the installation";
@@ -254,22 +256,27 @@ namespace DeploymentWizard
                                     MessageBox.Show("Failed to install .Net framework 4 in your system.please run the en_.net_framework_4_full_x86_x64_508940.exe file manually from the wrench installation folder", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "Failed to install .Net framework 4 in your system.please run the en_.net_framework_4_full_x86_x64_508940.exe file manually from the wrench installation folder";
                                 }
-                                // A non-empty sErr means the install did not succeed. The message
-                                // is appended to the update log, and the View Log and Cancel
-                                // buttons are shown.
-                                if ((sErr != string.Empty) && (sErr.Length > 0))
-                                {
-                                    oTools.SaveToFile(sErr, CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_INSTALL_UPDATE_LOG);
-                                    lblCaption.Text = "Downloading failed. Please try again. View log for details.";
-                                    lblCaption.Refresh();
-                                    this.Refresh();
-                                    btnStart.Visible = true;
-                                    btnCancel.Visible = true;
-                                }
+                            }
+                            else
+                            {
+                                sErr = "Failed to install .Net framework 4 in your system. The file " + sFramework4 + " is missing from the wrench installation folder";
+                            }
+                            // A non-empty sErr means the install did not succeed. The message
+                            // is appended to the update log, and the View Log and Cancel
+                            // buttons are shown.
+                            if ((sErr != string.Empty) && (sErr.Length > 0))
+                            {
+                                oTools.SaveToFile(sErr, CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_INSTALL_UPDATE_LOG);
+                                lblCaption.Text = "Downloading failed. Please try again. View log for details.";
+                                lblCaption.Refresh();
+                                this.Refresh();
+                                btnStart.Visible = true;
+                                btnCancel.Visible = true;
                             }
                         }
                         else// .Net framework 4 is present in the system
                         {
+                            oKeyPresent.Close();
                             // Start to the Wrench Application
                             lblCaption.Text = "Starting Wrench now...";
                             lblCaption.Refresh();
@@ -490,6 +497,8 @@ namespace DeploymentWizard
                         iRetVal = Cryptography.Encrypt_String(sProxyURL, ref sEncrypted_PROXYURL, ref sErr);
                         iRetVal = Cryptography.Encrypt_String(sProxyUserName, ref sEncrypted_PROXY_USERNAME, ref sErr);
                         iRetVal = Cryptography.Encrypt_String(sProxyPassword, ref sEncrypted_PROXY_PASSWORD, ref sErr);
+                        iRetVal = Cryptography.Encrypt_String(oTools.ServerID.ToString(), ref sEncrypted_SERVER_ID, ref sErr);
+                        iRetVal = Cryptography.Encrypt_String(sSERVER_NAME_DEC, ref sEncrypted_SERVER_NAME, ref sErr);
 
                         // write into Config file
                         sCommonPath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
@@ -503,8 +512,8 @@ namespace DeploymentWizard
                         iRetVal = Manager.WriteData("AUTHENTICATION", "REMEMBER_ME", "", sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("AUTHENTICATION", "LOGIN_NAME", "", sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("AUTHENTICATION", "PASSWORD", "", sCommonPath, ref sErr);
-                        iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_ID", oTools.ServerID.ToString(), sCommonPath, ref sErr);
-                        iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_NAME", sSERVER_NAME_DEC, sCommonPath, ref sErr);
+                        iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_ID", sEncrypted_SERVER_ID, sCommonPath, ref sErr);
+                        iRetVal = Manager.WriteData("AUTHENTICATION", "SERVER_NAME", sEncrypted_SERVER_NAME, sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("AUTHENTICATION", "DEBUG_MODE", "", sCommonPath, ref sErr);
                         iRetVal = Manager.WriteData("AUTHENTICATION", "DEBUG_STATUS", "", sCommonPath, ref sErr);                        
 
@@ -553,7 +562,7 @@ namespace DeploymentWizard
         /// <summary>
         /// Looks up the public URL stored for this server and writes it, encrypted, to
         /// PUBLIC_SERVER_URL. If no row matches, it uses server id 1. It returns 1 on success and
-        /// -1 with sErr set on an exception.
+        /// -1 with sErr set when the encryption or the write fails or on an exception.
         /// </summary>
         private int WritePublicServerURLToConfig(string d_sServerURL, ref string sErr)
         {
@@ -584,7 +593,10 @@ namespace DeploymentWizard
                     }
                     retVal = Cryptography.Encrypt_String(sEXT_Server_URL, ref sEncrypted, ref sErr);
                     sCommonPath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
-                    retVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncrypted, sCommonPath, ref sErr);
+                    if (retVal == 1)
+                        retVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncrypted, sCommonPath, ref sErr);
+                    if (retVal != 1)
+                        return -1;
                 }
 
                 retVal = 1;
@@ -693,7 +705,8 @@ namespace DeploymentWizard
 			lblCaption.Visible = false;
 			// The label position is offset from the picture box, so the text lands where the label
 			// sits. The float.Parse round trip gives the same value as a direct cast.
-			e.Graphics.DrawString(lblCaption.Text,lblCaption.Font,new SolidBrush(lblCaption.ForeColor),float.Parse(Convert.ToString(lblCaption.Left - pictureBox1.Left)),float.Parse(Convert.ToString(lblCaption.Top - pictureBox1.Top)));
+			using (SolidBrush oBrush = new SolidBrush(lblCaption.ForeColor))
+				e.Graphics.DrawString(lblCaption.Text,lblCaption.Font,oBrush,float.Parse(Convert.ToString(lblCaption.Left - pictureBox1.Left)),float.Parse(Convert.ToString(lblCaption.Top - pictureBox1.Top)));
 		}
 
 		#region - Disposing the Form -

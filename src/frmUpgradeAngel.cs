@@ -203,6 +203,7 @@ namespace DeploymentWizard
 			if (txtServerURL.Text.Trim().Length == 0 && txtPubServerURL.Text.Trim().Length == 0)
 			{
 				MessageBox.Show("Please give a server URL", oTools.ApplicationName,MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
 			}
 
 
@@ -346,7 +347,8 @@ namespace DeploymentWizard
 						#endregion
 					}
 
-					SaveXML();
+					if (!SaveXML())
+						return;
 					// iConnectionStatus reads 1 from here on, and stays 0 when install is aborted.
 					// The form is hidden, not disposed, so its properties remain readable.
 					iStatus = 1;
@@ -370,6 +372,7 @@ namespace DeploymentWizard
 			{
 				txtTarget.Text = oFolderBrowse.SelectedPath;
 			}
+			oFolderBrowse.Dispose();
 		}
 		#endregion 
 
@@ -484,8 +487,8 @@ namespace DeploymentWizard
 		/// <summary>
 		/// Looks up EXT_SERVER_URL for the given internal URL, falls back to the row with SERVER_ID
 		/// 1 when there is no match, and overwrites PUBLIC_SERVER_URL in the config. Returns -1
-		/// only when an exception is caught, with sErr holding its message; otherwise returns 1,
-		/// even when nothing was found or written.
+		/// when the encryption or the write fails or an exception is caught, with sErr holding its
+		/// message; otherwise returns 1, even when nothing was found.
 		/// </summary>
 		private int WritePublicServerURLToConfig(string d_sServerURL, ref string sErr)
 		{
@@ -528,7 +531,10 @@ namespace DeploymentWizard
                         // target folder.
                         sCompletePath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
 
-						iRetVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncryptPublicServerURL, sCompletePath, ref sErr);
+						if (iRetVal == 1)
+							iRetVal = Manager.WriteData("SERVER", "PUBLIC_SERVER_URL", sEncryptPublicServerURL, sCompletePath, ref sErr);
+						if (iRetVal != 1)
+							return -1;
 					}
 				}
 				iRetVal = 1;

@@ -73,9 +73,10 @@ namespace UpgradeAngel.Tests
             StandIn.InstallFromIni(sTarget);
             Assert.True(File.Exists(Path.Combine(sTarget, "WrenchENT.started")));
             Assert.True(File.Exists(Path.Combine(sTarget, "Help", "Guide.txt")));
-            string sValue = "", sErr = "";
+            string sValue = "", sPlain = "", sErr = "";
             Assert.Equal(1, Manager.ReadData("AUTHENTICATION", "SERVER_ID", ref sValue, Path.Combine(sTarget, CConstants.IDS_CONFIG_XML), ref sErr));
-            Assert.Equal("2", sValue);
+            Assert.Equal(1, Cryptography.Decrypt_String(sValue, ref sPlain, ref sErr));
+            Assert.Equal("2", sPlain.Replace("\0", ""));
         }
 
         [Fact]
@@ -175,21 +176,34 @@ namespace UpgradeAngel.Tests
         }
 
         [Fact]
-        public void NetFramework4Missing_UpdateCheckRunsItsInstallerThroughCmdThenStartsTheClient()
+        public void NetFramework4Missing_UpdateCheckRunsItsInstallerThroughCmdThenStartsTheClient_OrFailsWithoutIt()
         {
             string sTarget = StandIn.NewFolder();
             StandIn.InstallFromIni(sTarget);
             string sPath = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", Path.Combine(StandIn.Root, "stubs", "Windows") + ":" + sPath);
             Directory.Delete(NET_FRAMEWORK_4, true);
+            Process oProcess = null;
             try
             {
-                StandIn.Finish(StandIn.Start(sTarget, ""), 60);
+                // Started from another folder, as a shortcut may start it.
+                StandIn.Finish(StandIn.Start(sTarget, "", StandIn.NewFolder()), 60);
                 Assert.True(Directory.Exists(NET_FRAMEWORK_4));
                 Assert.Equal(2, File.ReadAllLines(Path.Combine(sTarget, "WrenchENT.started")).Length);
+
+                // A server that does not serve the installer: the update check fails and says so.
+                Directory.Delete(NET_FRAMEWORK_4, true);
+                File.Delete(Path.Combine(sTarget, "en_.net_framework_4_full_x86_x64_508940.exe"));
+                StandIn.Sql("UPDATE VERSION_INDEX SET VI_IS_ESSENTIAL=-1 WHERE VI_ID=9;");
+                oProcess = StandIn.Start(sTarget, "");
+                StandIn.WaitFor(() => Log(sTarget).Contains("en_.net_framework_4_full_x86_x64_508940.exe is missing"));
+                Assert.False(oProcess.HasExited);
             }
             finally
             {
+                if (oProcess != null)
+                    oProcess.Kill();
+                StandIn.Sql("UPDATE VERSION_INDEX SET VI_IS_ESSENTIAL=1 WHERE VI_ID=9;");
                 Environment.SetEnvironmentVariable("PATH", sPath);
                 Directory.CreateDirectory(NET_FRAMEWORK_4);
             }

@@ -39,15 +39,18 @@ namespace UpgradeAngel.Tests
             return sDir;
         }
 
-        /// <summary>Starts the built program (a copy of it in vsFolder) under mono, from vsFolder.</summary>
-        public static Process Start(string vsFolder, string vsArgs)
+        /// <summary>
+        /// Starts the built program (a copy of it in vsFolder) under mono, from vsWorkingFolder or
+        /// else vsFolder.
+        /// </summary>
+        public static Process Start(string vsFolder, string vsArgs, string vsWorkingFolder = null)
         {
             string sExe = Path.Combine(vsFolder, "UpgradeAngel.exe");
             if (!File.Exists(sExe))
                 File.Copy(Path.Combine(Root, "src", "bin", "UpgradeAngel.exe"), sExe);
             ProcessStartInfo oInfo = new ProcessStartInfo("mono", "\"" + sExe + "\" " + vsArgs);
             oInfo.UseShellExecute = false;
-            oInfo.WorkingDirectory = vsFolder;
+            oInfo.WorkingDirectory = vsWorkingFolder ?? vsFolder;
             oInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(oInfo);
         }
