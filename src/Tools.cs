@@ -58,7 +58,7 @@ namespace DeploymentWizard
         string sServerToken_MACID = "00:13:D3:C7:D2:05";
         string sServerToken_DateTime = "31-DEC-3000";
         int iUseTransaction = 0;
-        wrenchserver.WrenchServer oTools = new wrenchserver.WrenchServer();
+        wrenchserver.WrenchServer oWrenchServer = new wrenchserver.WrenchServer();
         public int iFileChunkSize = 0;
         public DataSet oDsMessageCache;
         public DataSet oDsMessageLookUp;
@@ -243,14 +243,14 @@ namespace DeploymentWizard
 
         public void Initilise()
         {
-            oTools.Url = sServerURL;
+            oWrenchServer.Url = sServerURL;
 
             if (sProxyURL.Trim() != "")
             {
                 NetworkCredential credential = new NetworkCredential(sProxyUserName, sProxyPassword);
                 WebProxy proxy = new WebProxy(sProxyURL, true);
-                proxy.Credentials = (ICredentials)credential;
-                this.oTools.Proxy = (IWebProxy)proxy;
+                proxy.Credentials = credential;
+                this.oWrenchServer.Proxy = proxy;
             }
         }
 
@@ -408,7 +408,7 @@ namespace DeploymentWizard
 
             try
             {
-                iRet = oTools.GetServerList(ref roDsServerData, ref rsErr);
+                iRet = oWrenchServer.GetServerList(ref roDsServerData, ref rsErr);
                 if (iRet < 1)
                 {
                     goto L0;
@@ -418,9 +418,9 @@ namespace DeploymentWizard
             {
                 try
                 {
-                    if (ex.Message.ToString().Contains("Response is not well-formed XML."))
+                    if (ex.Message.Contains("Response is not well-formed XML."))
                     {
-                        iRet = oTools.GetServerList(ref roDsServerData, ref rsErr);
+                        iRet = oWrenchServer.GetServerList(ref roDsServerData, ref rsErr);
                         if (iRet < 1)
                         {
                             goto L0;
@@ -451,7 +451,7 @@ namespace DeploymentWizard
 
             try
             {
-                iRet = oTools.GetVersionIndex(ref roDsVersionList, ref rsErr);
+                iRet = oWrenchServer.GetVersionIndex(ref roDsVersionList, ref rsErr);
                 if (iRet < 1)
                 {
                     goto L0;
@@ -501,7 +501,7 @@ namespace DeploymentWizard
                 ds.AcceptChanges();
                 try
                 {
-                    iRet = oTools.GetDate(ref sServerDate, ref strErr);
+                    iRet = oWrenchServer.GetDate(ref sServerDate, ref strErr);
                     if (iRet == 1)
                     {
                         sServerDate = Convert.ToDateTime(sServerDate).ToString("yyyy/MM/dd HH:mm");
@@ -588,7 +588,7 @@ namespace DeploymentWizard
                     goto L0;
                 }
 
-                iRet = oTools.LogOut(sToken, ref rsErr);
+                iRet = oWrenchServer.LogOut(sToken, ref rsErr);
                 if (!iRet.Equals(1))
                 {
                     goto L0;
@@ -609,7 +609,7 @@ namespace DeploymentWizard
             int iRet = -1;
             try
             {
-                iRet = oTools.GetDate(ref rsDate, ref rsErr);
+                iRet = oWrenchServer.GetDate(ref rsDate, ref rsErr);
                 try
                 {
                     rsDate = Convert.ToDateTime(rsDate).ToString("yyyy/MM/dd HH:mm");
@@ -651,7 +651,7 @@ namespace DeploymentWizard
                     goto L0;
                 }
 
-                iRet = oTools.GetData(sToken, vsSQL, iUseTransaction, ref roDs, ref rsErr, ref iRecordCount);
+                iRet = oWrenchServer.GetData(sToken, vsSQL, iUseTransaction, ref roDs, ref rsErr, ref iRecordCount);
 
                 if (!iRet.Equals(1))
                 {
@@ -663,7 +663,7 @@ namespace DeploymentWizard
             {
                 try
                 {
-                    if (ex.Message.ToString().Contains("Response is not well-formed XML."))
+                    if (ex.Message.Contains("Response is not well-formed XML."))
                     {
                         iRet = CreateToken(ref sToken, ref rsErr);
                         if (!iRet.Equals(1))
@@ -671,7 +671,7 @@ namespace DeploymentWizard
                             goto L0;
                         }
 
-                        iRet = oTools.GetData(sToken, vsSQL, iUseTransaction, ref roDs, ref rsErr, ref iRecordCount);
+                        iRet = oWrenchServer.GetData(sToken, vsSQL, iUseTransaction, ref roDs, ref rsErr, ref iRecordCount);
 
                         if (!iRet.Equals(1))
                         {
@@ -717,7 +717,7 @@ namespace DeploymentWizard
                     goto L0;
                 }
 
-                iRet = oTools.ExecuteSQL(sToken, vsSQLs, iUseTransaction, ref iStatus, ref rsErr);
+                iRet = oWrenchServer.ExecuteSQL(sToken, vsSQLs, iUseTransaction, ref iStatus, ref rsErr);
                 for (iIndex = 0; iIndex < rsStatus.Length; iIndex++)
                 {
                     rsStatus[iIndex] = iStatus[iIndex].ToString();
@@ -780,7 +780,7 @@ namespace DeploymentWizard
                 Byte[] fileBytes = new Byte[sourceFileStream.Length];
                 sourceFileStream.Read(fileBytes, 0, Convert.ToInt32(sourceFileStream.Length));
 
-                iRet = oTools.PutFile(sToken, vsTargetPath, fileBytes, ref rsErr);
+                iRet = oWrenchServer.PutFile(sToken, vsTargetPath, fileBytes, ref rsErr);
                 if (iRet == -1)
                 {
                     sourceFileStream.Close();
@@ -833,7 +833,7 @@ namespace DeploymentWizard
             {
                 try
                 {
-                    if (ex.Message.ToString().Contains("Response is not well-formed XML."))
+                    if (ex.Message.Contains("Response is not well-formed XML."))
                     {
                         vsSQL[0] = "*,Select FILE_TRANSPORT from CONFIG_TRANSPORT";
 
@@ -977,7 +977,7 @@ namespace DeploymentWizard
                 ichunksize = GetFileUploadDetails().ChunkSize * 1000;
 
                 if (!ServerURL.GetType().Equals(typeof(string)))
-                    objWrenchServer = this.oTools;
+                    objWrenchServer = this.oWrenchServer;
                 else
                     objWrenchServer = GetSatelliteServer(ServerURL.ToString());
 
@@ -1041,7 +1041,7 @@ namespace DeploymentWizard
                 Cursor.Current = Cursors.WaitCursor;
 
                 if (!ServerURL.GetType().Equals(typeof(string)))
-                    objWrenchServer = this.oTools;
+                    objWrenchServer = this.oWrenchServer;
                 else
                     objWrenchServer = GetSatelliteServer(ServerURL.ToString());
 
@@ -1151,8 +1151,8 @@ namespace DeploymentWizard
                 {
                     NetworkCredential credential = new NetworkCredential(sProxyUSER, sProxyPASSWORD);
                     WebProxy proxy = new WebProxy(sProxyURL, true);
-                    proxy.Credentials = (ICredentials)credential;
-                    objSatelliteServer.Proxy = (IWebProxy)proxy;
+                    proxy.Credentials = credential;
+                    objSatelliteServer.Proxy = proxy;
                 }
             }
             catch
@@ -1372,7 +1372,7 @@ namespace DeploymentWizard
                     goto L0;
                 }
 
-                iRet = oTools.CloneFile(sToken, vsSourcePath, vsTargetPath, ref rsErr);
+                iRet = oWrenchServer.CloneFile(sToken, vsSourcePath, vsTargetPath, ref rsErr);
 
                 if (iRet < 0)
                 {
@@ -1403,7 +1403,7 @@ namespace DeploymentWizard
                     goto L0;
                 }
 
-                iRet = oTools.KillFile(sToken, vsPath, ref rsErr);
+                iRet = oWrenchServer.KillFile(sToken, vsPath, ref rsErr);
 
                 if (iRet < 0)
                 {
@@ -1432,12 +1432,12 @@ namespace DeploymentWizard
             {
                 if (vsTransactionCode == "B")
                 {
-                    oTools.CookieContainer = new CookieContainer();
+                    oWrenchServer.CookieContainer = new CookieContainer();
                 }
-                iRet = oTools.DBTransaction(sToken, vsTransactionCode, ref rsErr);
+                iRet = oWrenchServer.DBTransaction(sToken, vsTransactionCode, ref rsErr);
                 if (vsTransactionCode == "C" || vsTransactionCode == "R")
                 {
-                    oTools.CookieContainer = null;
+                    oWrenchServer.CookieContainer = null;
                 }
             }
             catch (Exception ex)
@@ -1877,7 +1877,7 @@ namespace DeploymentWizard
         #region "Utility Methods"
         public string CompileSQL(string vsInput)
         {
-            return vsInput.Replace("|", "").Replace("'", "''").Trim().ToString();
+            return vsInput.Replace("|", "").Replace("'", "''").Trim();
         }
 
         private int CreateToken(ref string rsToken, ref string rsErr)
@@ -1969,18 +1969,15 @@ namespace DeploymentWizard
             int iRet = -1;
             string sTempServerDate = "";
             string sErr = "";
-            string sSavedURL = vsProxyURL;
-            string sSavedProxyUserName = vsProxyUserName;
-            string sSavedProxypassword = vsProxyPassword;
             bool bSuccess = false;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
                 if (vsURL.Trim().Length > 0)
                 {
-                    oTools.Url = vsURL;
+                    oWrenchServer.Url = vsURL;
 
-                    oTools.Proxy = null;		// Resets the proxy
+                    oWrenchServer.Proxy = null;		// Resets the proxy
 
                     this.msURLPath = vsURL;
 
@@ -1988,17 +1985,17 @@ namespace DeploymentWizard
                     /////////////////////
                     ///** Proxy Stuff **///
                     /////////////////////
-                    if (sSavedURL.Trim() != "")
+                    if (vsProxyURL.Trim() != "")
                     {
-                        NetworkCredential credential = new NetworkCredential(sSavedProxyUserName, sSavedProxypassword);
-                        WebProxy proxy = new WebProxy(sSavedURL, true);
-                        proxy.Credentials = (ICredentials)credential;
-                        this.oTools.Proxy = (IWebProxy)proxy;
+                        NetworkCredential credential = new NetworkCredential(vsProxyUserName, vsProxyPassword);
+                        WebProxy proxy = new WebProxy(vsProxyURL, true);
+                        proxy.Credentials = credential;
+                        this.oWrenchServer.Proxy = proxy;
                     }
                     #endregion
                     try
                     {
-                        iRet = oTools.GetDate(ref sTempServerDate, ref sErr);
+                        iRet = oWrenchServer.GetDate(ref sTempServerDate, ref sErr);
                     }
                     catch (Exception)
                     {
@@ -2051,29 +2048,26 @@ namespace DeploymentWizard
             int iRet = -1;
             string sTempServerDate = "";
             string sErr = "";
-            string sSavedURL = vsProxyURL;
-            string sSavedProxyUserName = vsProxyUserName;
-            string sSavedProxypassword = vsProxyPassword;
             try
             {
-                this.oTools.Url = vsPublicURL;
-                this.oTools.Proxy = null;		// Resets the proxy
+                this.oWrenchServer.Url = vsPublicURL;
+                this.oWrenchServer.Proxy = null;		// Resets the proxy
                 this.msURLPath = vsPublicURL;
 
                 #region "Proxy Settings"
                 /////////////////////
                 ///** Proxy Stuff **///
                 /////////////////////
-                if (sSavedURL.Trim() != "")
+                if (vsProxyURL.Trim() != "")
                 {
-                    NetworkCredential credential = new NetworkCredential(sSavedProxyUserName, sSavedProxypassword);
-                    WebProxy proxy = new WebProxy(sSavedURL, true);
-                    proxy.Credentials = (ICredentials)credential;
-                    this.oTools.Proxy = (IWebProxy)proxy;
+                    NetworkCredential credential = new NetworkCredential(vsProxyUserName, vsProxyPassword);
+                    WebProxy proxy = new WebProxy(vsProxyURL, true);
+                    proxy.Credentials = credential;
+                    this.oWrenchServer.Proxy = proxy;
                 }
                 #endregion
 
-                iRet = oTools.GetDate(ref sTempServerDate, ref sErr);
+                iRet = oWrenchServer.GetDate(ref sTempServerDate, ref sErr);
                 Cursor.Current = Cursors.Default;
                 if (!iRet.Equals(1))
                 {
@@ -2111,7 +2105,7 @@ namespace DeploymentWizard
                 iSizeClient = oFileInfo.Length;
 
                 if (!ServerURL.GetType().Equals(typeof(string)))
-                    objWrenchServer = this.oTools;
+                    objWrenchServer = this.oWrenchServer;
                 else
                     objWrenchServer = GetSatelliteServer(ServerURL.ToString());
 
@@ -2143,7 +2137,7 @@ namespace DeploymentWizard
             {
                 Cursor.Current = Cursors.WaitCursor;
 
-                iRet = oTools.GetDate(ref sTempServerDate, ref sErr);
+                iRet = oWrenchServer.GetDate(ref sTempServerDate, ref sErr);
                 Cursor.Current = Cursors.Default;
                 if (!iRet.Equals(1))
                 {
@@ -2253,8 +2247,8 @@ namespace DeploymentWizard
 
                 for (int i = 0; i < 4; i++)
                 {
-                    iDllNumServer = Convert.ToInt32(sAssemblyServerVersion[i].ToString().Trim());
-                    iDllNumClient = Convert.ToInt32(sAssemblyClientVersion[i].ToString().Trim());
+                    iDllNumServer = Convert.ToInt32(sAssemblyServerVersion[i].Trim());
+                    iDllNumClient = Convert.ToInt32(sAssemblyClientVersion[i].Trim());
 
                     if (iDllNumClient < iDllNumServer)
                         return -1;
