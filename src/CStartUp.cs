@@ -38,18 +38,6 @@ namespace DeploymentWizard
         /// </summary>
         private static string sProxyURL = string.Empty;
         /// <summary>
-        /// Error returned on Failure
-        /// </summary>
-        private static string ErrorOnFailure = string.Empty;
-        /// <summary>
-        /// Login Server Name
-        /// </summary>
-        private static string sLoginServerName = string.Empty;
-        /// <summary>
-        /// VNIPath.
-        /// </summary>
-        private static string VNIpath = string.Empty;
-        /// <summary>
         /// Server TFS Path
         /// </summary>
         private static string sServerURL = string.Empty;
@@ -91,10 +79,6 @@ namespace DeploymentWizard
         /// Tells whether client changed the running location or not.
         /// </summary>
         private static bool bChangedRunningLocation = false;
-        /// <summary>
-        /// Tells whether Un-Installation process is done or not.
-        /// </summary>
-        private static bool bIsUnIstall = false;
 
         /// <summary>
         /// Backs the UNINSTALL property.
@@ -222,10 +206,7 @@ namespace DeploymentWizard
         {
             try
             {
-                int iRetStat = -1;
                 int iStat = 0;
-                string sTemp = string.Empty;
-                string[] svTemp = new string[1];
                 sStartUpPath = Application.StartupPath;
                 string sPubServerURL = string.Empty;
                 string TempIntServerURl = string.Empty;
@@ -233,7 +214,6 @@ namespace DeploymentWizard
                 string TempPropProxyURL = string.Empty;
                 string TempPropProxyUserName = string.Empty;
                 string TempPropProxyPassword = string.Empty;
-                DataSet oDataSet = null;
                 int iConnectionStatus = 1;
                 oTools.DiagStart();
                 CConstants.EReadFrom eActConnectionDetails = CConstants.EReadFrom.CONFIG_FILE;
@@ -839,10 +819,7 @@ namespace DeploymentWizard
         {
             bool bMultipleInstance;
             bool bFirstInstance;
-            string sAssemblyPath;
             string sTempDirPath;
-            RegistryKey localMachine = null;
-            RegistryKey HKLMKey = null;
 
             try
             {

@@ -51,7 +51,6 @@ namespace DeploymentWizard
 
         System.Diagnostics.FileVersionInfo myFileVersion;
 
-        private bool bSuccess = false;
         private int iRet = -1;
         int miFileTransportMode = 0;
         string sServerToken_UserID = "----------";
@@ -474,10 +473,7 @@ namespace DeploymentWizard
         {
             int iRet = -1;
             int bLoginSuccess = -1;
-            string sDate = "";
             string sServerDate = "";
-            string[] sHoliday = null;
-            string[] sArrayHoliday = new string[] { "|" };
             string strErr = "";
             string[] sGetSql = new string[3];
 
@@ -639,7 +635,6 @@ namespace DeploymentWizard
         public int GetData(string vsTargetDB, string[] vsSQL, ref DataSet roDs, ref string rsErr)
         {
             int iRet = -1;
-            string sTargetDB = vsTargetDB;
             string sToken = "";
             int iRecordCount = -1;
 
@@ -858,19 +853,12 @@ namespace DeploymentWizard
         public int GetFile(string sValutPath, string sLocalPath, object ServerURL, ref string rsErr)
         {
             string sToken = string.Empty;
-            Byte[] fileBytes = new Byte[1];
-            string sRsIndex = string.Empty;
-            int bEof = 0;
-            int ichunksize = 2 * 5000000;
             int iRet = -1;
 
             try
             {
                 if (!(CreateToken(ref sToken, ref rsErr) == 1))
                     throw new Exception(rsErr);
-
-                if (this.iFileChunkSize > 0)
-                    ichunksize = this.iFileChunkSize * 1000;
 
                 if (File.Exists(sLocalPath))
                 {
@@ -1014,7 +1002,6 @@ namespace DeploymentWizard
 
             string sClientURL = string.Empty;
             string sTempFileName = string.Empty;
-            string sResultRsIndex = string.Empty;
             string sTempDate1 = string.Empty;
             string sMail = string.Empty;
             string sSecond = string.Empty;
@@ -1194,14 +1181,13 @@ namespace DeploymentWizard
             string sFILE_PATH = "", sReadLine = "", sSection = "", sKey = "", sValue = "", sNewString = "";
             StreamReader oStreamReader;
             int iRet = 0, iFound = 0, iPos = 0, iKeyLen = 0;
-            string sKeyKnot = "", sKeyAt = "";
+            string sKeyKnot = "";
 
             /*---------------------*/
             /* Initial Validations */
             /*---------------------*/
             iRet = -1;
             sKeyKnot = System.Convert.ToString('"');
-            sKeyAt = System.Convert.ToString('@');
 
             oStreamReader = null;
             sNewString = "";
@@ -1461,25 +1447,20 @@ namespace DeploymentWizard
             /*-----------------*/
             /* Local Variables */
             /*-----------------*/
-            string sFILE_PATH = "", sTempFilePath = "", sReadLine = "", sTempString = "", sWriteLine = "";
-            string sSection = "", sKey = "", sValue = "", sNewString = "";
+            string sFILE_PATH = "", sTempFilePath = "", sReadLine = "", sTempString = "";
+            string sSection = "", sKey = "", sValue = "";
             StreamReader oStreamReader = null;
             StreamWriter oStreamWriter = null;
 
-            int iRet = 0, iFound = 0, iPos = 0, iKeyLen = 0;
-            string sKeyKnot = "", sKeyAt = "";
+            int iRet = 0, iFound = 0, iKeyLen = 0;
 
             /*---------------------*/
             /* Initial Validations */
             /*---------------------*/
             iRet = -1;
-            sKeyKnot = System.Convert.ToString('"');
-            sKeyAt = System.Convert.ToString('@');
 
             oStreamReader = null;
             oStreamWriter = null;
-
-            sNewString = "";
 
             if (vsSection.Trim() == "" || vsKey.Trim() == "")
             {
@@ -1670,25 +1651,20 @@ namespace DeploymentWizard
             /*-----------------*/
             /* Local Variables */
             /*-----------------*/
-            string sFILE_PATH = "", sTempFilePath = "", sReadLine = "", sTempString = "", sWriteLine = "";
-            string sSection = "", sKey = "", sValue = "", sNewString = "";
+            string sFILE_PATH = "", sTempFilePath = "", sReadLine = "", sTempString = "";
+            string sSection = "", sKey = "", sValue = "";
             StreamReader oStreamReader = null;
             StreamWriter oStreamWriter = null;
 
-            int iRet = 0, iFound = 0, iPos = 0, iKeyLen = 0;
-            string sKeyKnot = "", sKeyAt = "";
+            int iRet = 0, iFound = 0, iKeyLen = 0;
 
             /*---------------------*/
             /* Initial Validations */
             /*---------------------*/
             iRet = -1;
-            sKeyKnot = System.Convert.ToString('"');
-            sKeyAt = System.Convert.ToString('@');
 
             oStreamReader = null;
             oStreamWriter = null;
-
-            sNewString = "";
 
             if (vsSection.Trim() == "" || vsKey.Trim() == "")
             {
@@ -1886,7 +1862,6 @@ namespace DeploymentWizard
             string sToken = "";
             string sTokenData = "";
             string sTime = "";
-            string[] sInput = new string[8];
 
             try
             {
@@ -2314,7 +2289,6 @@ namespace DeploymentWizard
             try
             {
                 iRet = -1;
-                bSuccess = false;
                 if (vsClientPath.Length > 0 && File.Exists(vsClientPath) && vDrServerVer != null)
                 {
                     if (vDrServerVer["FILE_TYPE"].ToString().Length > 0 && Convert.ToInt32(vDrServerVer["FILE_TYPE"].ToString()) == (int)Tools.FileType.WrenchDllExe)

@@ -132,10 +132,10 @@ namespace DeploymentWizard
 
 			try
 			{
-				sServerURL = txtServerURL.Text.ToString().Trim();
-				sProxyUserName = txtProxyUserName.Text.ToString().Trim();
-				sProxyPassword = txtProxyPassword.Text.ToString().Trim();
-				sProxyURL = txtProxyURL.Text.ToString().Trim();
+				sServerURL = txtServerURL.Text.Trim();
+				sProxyUserName = txtProxyUserName.Text.Trim();
+				sProxyPassword = txtProxyPassword.Text.Trim();
+				sProxyURL = txtProxyURL.Text.Trim();
 			}
 			catch
 			{
@@ -198,8 +198,8 @@ namespace DeploymentWizard
 		private void btnConnect_Click(object sender, System.EventArgs e)
 		{
 			string sErr = string.Empty;
-			string sIntServerURL = oTools.CompileSQL(txtServerURL.Text.ToString());
-			string sPubServerURL = oTools.CompileSQL(txtPubServerURL.Text.ToString());
+			string sIntServerURL = oTools.CompileSQL(txtServerURL.Text);
+			string sPubServerURL = oTools.CompileSQL(txtPubServerURL.Text);
 			if (txtServerURL.Text.Trim().Length == 0 && txtPubServerURL.Text.Trim().Length == 0)
 			{
 				MessageBox.Show("Please give a server URL", oTools.ApplicationName,MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -207,7 +207,7 @@ namespace DeploymentWizard
 			}
 
 
-			if (oTools.TestConnection(sIntServerURL,sPubServerURL ,txtProxyURL.Text.ToString().Trim(), txtProxyUserName.Text.ToString().Trim(), txtProxyPassword.Text.ToString().Trim(), ref sErr) == 1)
+			if (oTools.TestConnection(sIntServerURL,sPubServerURL ,txtProxyURL.Text.Trim(), txtProxyUserName.Text.Trim(), txtProxyPassword.Text.Trim(), ref sErr) == 1)
 			{
 				gbxConnect.Visible=false;
 				gbxInstall.Location = new Point(8,5); 
@@ -240,7 +240,7 @@ namespace DeploymentWizard
 			{
 				string sSystem32Path = System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
 
-				if (sSystem32Path.ToString().Length > 0) 
+				if (sSystem32Path.Length > 0) 
 				{
 					foreach (DriveInfo oDrive in DriveInfo.GetDrives()) 
 					{
@@ -266,11 +266,7 @@ namespace DeploymentWizard
 
 		private void btnInstall_Click(object sender, System.EventArgs e)
 		{
-			string sTarget = txtTarget.Text.ToString(); 
-			string[] saValue=new string[1];
-			string sErr = string.Empty;
-			int iOutput=-1;
-			DataSet dsOutput=new DataSet();
+			string sTarget = txtTarget.Text; 
 
 			//if Specified path does not exists.
 			if(!Directory.Exists(txtTarget.Text))
@@ -402,11 +398,11 @@ namespace DeploymentWizard
 
 			try
 			{
-				sServerURL = txtServerURL.Text.ToString().Trim();
-				sPubServerURL = txtPubServerURL.Text.ToString().Trim();
-				sProxyURL = txtProxyURL.Text.ToString().Trim();
-				sProxyUserName = txtProxyUserName.Text.ToString().Trim();
-				sProxyPassword = txtProxyPassword.Text.ToString().Trim();
+				sServerURL = txtServerURL.Text.Trim();
+				sPubServerURL = txtPubServerURL.Text.Trim();
+				sProxyURL = txtProxyURL.Text.Trim();
+				sProxyUserName = txtProxyUserName.Text.Trim();
+				sProxyPassword = txtProxyPassword.Text.Trim();
 
                 
 				//Encrypts the server URL
