@@ -38,7 +38,7 @@ namespace DeploymentWizard
         /// </summary>
         private static string sProxyURL = string.Empty;
         /// <summary>
-        /// Server TFS Path
+        /// Server URL
         /// </summary>
         private static string sServerURL = string.Empty;
         /// <summary>
@@ -183,7 +183,7 @@ namespace DeploymentWizard
             if (vsArgs.Length == 1 && vsArgs[0].Trim().ToUpper() == "-U")
             {
                 frmInstallUninstall frmInstall = new frmInstallUninstall(ref oTools);
-                WidowsXP.XPVisualize(frmInstall);
+                WindowsXP.XPVisualize(frmInstall);
                 frmInstall.enumOperation = CConstants.EOperation.UNINSTALL;
                 frmInstall.ShowDialog();
 
@@ -269,18 +269,18 @@ namespace DeploymentWizard
                     }
                     else
                     {
-                        frmUpgradeAngel HTML_Browser_1 = new frmUpgradeAngel();
-                        HTML_Browser_1.ObjectTools = oTools;
-                        HTML_Browser_1.sIntServerURL = TempIntServerURl;
-                        HTML_Browser_1.sPubServerURL = TempPubServerURL;
-                        HTML_Browser_1.sPropProxyURL = TempPropProxyURL;
-                        HTML_Browser_1.sPropProxyUserName = TempPropProxyUserName;
-                        HTML_Browser_1.sPropProxyPassword = TempPropProxyPassword;
-                        HTML_Browser_1.ShowDialog();
+                        frmUpgradeAngel frmUpgrade = new frmUpgradeAngel();
+                        frmUpgrade.ObjectTools = oTools;
+                        frmUpgrade.sIntServerURL = TempIntServerURl;
+                        frmUpgrade.sPubServerURL = TempPubServerURL;
+                        frmUpgrade.sPropProxyURL = TempPropProxyURL;
+                        frmUpgrade.sPropProxyUserName = TempPropProxyUserName;
+                        frmUpgrade.sPropProxyPassword = TempPropProxyPassword;
+                        frmUpgrade.ShowDialog();
                         // The form can replace the Tools instance, so the shared reference is
                         // updated from it.
-                        oTools = HTML_Browser_1.ObjectTools;
-                        iConnectionStatus = HTML_Browser_1.iConnectionStatus;
+                        oTools = frmUpgrade.ObjectTools;
+                        iConnectionStatus = frmUpgrade.iConnectionStatus;
                         eActConnectionDetails = CConstants.EReadFrom.SELECTIONFORM;
                     }
                 }
@@ -293,11 +293,11 @@ namespace DeploymentWizard
                 else
                 {
                     oTools.PrintDiagResult("From Form");
-                    frmUpgradeAngel HTML_Browser_1 = new frmUpgradeAngel();
-                    HTML_Browser_1.ObjectTools = oTools;
-                    HTML_Browser_1.ShowDialog();
-                    oTools = HTML_Browser_1.ObjectTools;
-                    iConnectionStatus = HTML_Browser_1.iConnectionStatus;
+                    frmUpgradeAngel frmUpgrade = new frmUpgradeAngel();
+                    frmUpgrade.ObjectTools = oTools;
+                    frmUpgrade.ShowDialog();
+                    oTools = frmUpgrade.ObjectTools;
+                    iConnectionStatus = frmUpgrade.iConnectionStatus;
                     eActConnectionDetails = CConstants.EReadFrom.SELECTIONFORM;
                 }
                 // The install splash only starts when the connection status is 1. Otherwise the
@@ -306,7 +306,7 @@ namespace DeploymentWizard
                 {
                     oTools.PrintDiagResult("Validate  Success");
                     frmSplash Install_Splashform = new frmSplash(ref oTools);
-                    WidowsXP.XPVisualize(Install_Splashform);
+                    WindowsXP.XPVisualize(Install_Splashform);
                     Install_Splashform.enumOperation = CConstants.EOperation.INSTALL;
                     Install_Splashform.eReadFromObject = eActConnectionDetails;
                     Install_Splashform.ShowDialog();
@@ -662,7 +662,7 @@ namespace DeploymentWizard
             {
                 string fileFullPath = DeleteSlashesAtEnd(Application.StartupPath) + @"\Interop.IWshRuntimeLibrary.dll";
                 byte[] buffer = null;
-                System.IO.FileStream ExigOut = null;
+                System.IO.FileStream fsOut = null;
                 // An existing DLL counts as success without setting IsComDllCreated, so that DLL
                 // is not scheduled for cleanup later.
                 if (File.Exists(fileFullPath))
@@ -672,9 +672,9 @@ namespace DeploymentWizard
                 buffer = Resources.Interop_IWshRuntimeLibrary;
                 // CreateNew throws if the file appears between the exists check and this line. The
                 // catch block turns that into false.
-                ExigOut = new FileStream(fileFullPath, FileMode.CreateNew);
-                ExigOut.Write(buffer, 0, buffer.Length);
-                ExigOut.Close();
+                fsOut = new FileStream(fileFullPath, FileMode.CreateNew);
+                fsOut.Write(buffer, 0, buffer.Length);
+                fsOut.Close();
             }
             catch
             {
@@ -697,15 +697,15 @@ namespace DeploymentWizard
 
                 string fileFullPath = DeleteSlashesAtEnd(Application.StartupPath) + "\\" + CConstants.IDS_UPGRADE_WIZARD_XP_MANIFEST;
                 byte[] buffer= null;
-                System.IO.FileStream ExigOut=null;
+                System.IO.FileStream fsOut=null;
                 if (File.Exists(fileFullPath))
                     return true;
                 if (IsPathReadOnly(Application.StartupPath, false))
                     return false;
                 buffer = Resources.UpgradeAngel_exe;
-                ExigOut = new FileStream(fileFullPath, FileMode.CreateNew);
-                ExigOut.Write(buffer, 0, buffer.Length);
-                ExigOut.Close();
+                fsOut = new FileStream(fileFullPath, FileMode.CreateNew);
+                fsOut.Write(buffer, 0, buffer.Length);
+                fsOut.Close();
             }
             catch
             {

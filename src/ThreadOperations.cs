@@ -705,7 +705,7 @@ namespace DeploymentWizard
         }
         private void UpdateRegistry(bool bValue)
         {
-            FileInfo WnchEntExe = null;
+            FileInfo oWrenchEntShortCut = null;
             try
             {
                 // Extract Embedded Resources
@@ -715,7 +715,7 @@ namespace DeploymentWizard
                 if (bValue == true)
                 {
                     // If no-one exists, add add shortcuts..
-                    if (!CShortCutManager.ShortCutExists(EShortCutAt.PROGRAMS, EShortCutFor.WRENCH_ENT, ref WnchEntExe, true))
+                    if (!CShortCutManager.ShortCutExists(EShortCutAt.PROGRAMS, EShortCutFor.WRENCH_ENT, ref oWrenchEntShortCut, true))
                     {
                         CShortCutManager.ManageShortCut(EShortCutAt.PROGRAMS, EShortCutFor.UPGRADE_ANGEL, true);
                         CShortCutManager.ManageShortCut(EShortCutAt.PROGRAMS, EShortCutFor.WRENCH_ENT, true);
@@ -761,9 +761,9 @@ namespace DeploymentWizard
                 DataTable dt = new DataTable();
                 dt.TableName = "SERVER_URL";
                 dt.Columns.Add("URL", typeof(System.String));
-                DataRow dtinner = dt.NewRow();
-                dtinner["URL"] = oTools.URL;
-                dt.Rows.Add(dtinner);
+                DataRow drURL = dt.NewRow();
+                drURL["URL"] = oTools.URL;
+                dt.Rows.Add(drURL);
                 oDsServer.Tables.Add(dt);
 
                 oDsServer.AcceptChanges();

@@ -138,7 +138,7 @@ namespace DeploymentWizard
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackgroundImage = global::DeploymentWizard.Properties.Resources.opt2;
+            this.BackgroundImage = global::DeploymentWizard.Properties.Resources.Background;
             this.ClientSize = new System.Drawing.Size(377, 154);
             this.Controls.Add(this.btnStart);
             this.Controls.Add(this.lblServer);

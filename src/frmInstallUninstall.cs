@@ -369,14 +369,14 @@ namespace DeploymentWizard
         /// Returns 1 after all reads and -1 only if one of them throws. Keys that are missing leave
         /// their strings as they were.
         /// </summary>
-        private int GetProxyDetails(ref string rsURL, ref string rsPublicURL, ref string rsProxyURL, ref string rsProxyUserName, ref string rsProxyPassword, ref string rsloginsrid, ref string rsTargetpath, ref string rsErr)
+        private int GetProxyDetails(ref string rsURL, ref string rsPublicURL, ref string rsProxyURL, ref string rsProxyUserName, ref string rsProxyPassword, ref string rsServerName, ref string rsTargetpath, ref string rsErr)
         {
             try
             {
                 // The INI file is always read from the folder the executable runs from, not from
                 // the target folder.
                 string sIniFilePath = Application.StartupPath + "\\Wrench.ini";
-                oTools.GetPrivateProfileString("INSTALLATION", "SERVERNAME", sIniFilePath, ref rsloginsrid, ref rsErr);
+                oTools.GetPrivateProfileString("INSTALLATION", "SERVERNAME", sIniFilePath, ref rsServerName, ref rsErr);
                 oTools.GetPrivateProfileString("INSTALLATION", "TARGET", sIniFilePath, ref rsTargetpath, ref rsErr);
                 oTools.GetPrivateProfileString("SERVER", "URL", sIniFilePath, ref rsURL, ref rsErr);
                 oTools.GetPrivateProfileString("SERVER", "PUBLIC_URL", sIniFilePath, ref rsPublicURL, ref rsErr);

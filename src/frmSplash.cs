@@ -19,7 +19,7 @@ namespace DeploymentWizard
 		private System.Windows.Forms.PictureBox pictureBox2;
 		private System.Windows.Forms.Label lblCaption;
 		private System.Windows.Forms.Timer timer1;
-		private System.Windows.Forms.Button btnStart;
+		private System.Windows.Forms.Button btnViewLog;
 		private Button btnCancel;
 		private System.ComponentModel.IContainer components = null;
 
@@ -191,13 +191,13 @@ namespace DeploymentWizard
                                 p.Start();
                                 // Blocks until setup exits. The redirected streams are never read.
                                 p.WaitForExit();
-                                int i = p.ExitCode;
+                                int iExitCode = p.ExitCode;
                                 p.Close();
 
                                 // Each non-zero exit code below shows its own message and sets
                                 // sErr. Any code not listed falls through to the generic failure
                                 // text.
-                                if (i == 0)  // .Net frame work 4 installed successfully
+                                if (iExitCode == 0)  // .Net frame work 4 installed successfully
                                 {
                                     // Start to the Wrench Application
                                     lblCaption.Text = "Starting Wrench now...";
@@ -221,32 +221,32 @@ namespace DeploymentWizard
                                     // start.
                                     timer1.Enabled = true;
                                 }
-                                else if (i == 1602)
+                                else if (iExitCode == 1602)
                                 {
                                     MessageBox.Show("The user canceled installation.Cannot proceed", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "The user canceled installation.Cannot proceed.";
                                 }
-                                else if (i == 1603)
+                                else if (iExitCode == 1603)
                                 {
                                     MessageBox.Show("A fatal error occurred during installation.Failed to install .Net framework 4 in your system.please run the en_.net_framework_4_full_x86_x64_508940.exe file manually from the wrench installation folder", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = " Fatal error during installation (this error is returned if any custom action fails within an MSI-based setup)";
                                 }
-                                else if (i == 1614)
+                                else if (iExitCode == 1614)
                                 {
                                     MessageBox.Show("A restart is required to complete the installation.", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "A restart is required to complete the installation.";
                                 }
-                                else if (i == 3010 || i == 1641)
+                                else if (iExitCode == 3010 || iExitCode == 1641)
                                 {
                                     MessageBox.Show("A restart is required to complete the installation.", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "A restart is required to complete the installation";
                                 }
-                                else if (i == 5100)
+                                else if (iExitCode == 5100)
                                 {
                                     MessageBox.Show("The user's computer does not meet system requirements or the user running setup does not have administrative privileges", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "The user running setup does not have administrative privileges or A previous beta version is installed (the algorithm is similar to the one for the .NET Framework 2.0 described  here, but the product codes are stored in the file named setup.sdb instead of install.ini) or A later version of the .NET Framework is already installed or The OS that setup is being run on is not supported or The OS that setup is being run on does not have the minimum service pack installed";
                                 }
-                                else if (i == 5101)
+                                else if (iExitCode == 5101)
                                 {
                                     MessageBox.Show("Internal state failure.Failed to install .Net framework 4 in your system.please run the en_.net_framework_4_full_x86_x64_508940.exe file manually from the wrench installation folder", oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     sErr = "Internal state failure.";
@@ -270,7 +270,7 @@ namespace DeploymentWizard
                                 lblCaption.Text = "Downloading failed. Please try again. View log for details.";
                                 lblCaption.Refresh();
                                 this.Refresh();
-                                btnStart.Visible = true;
+                                btnViewLog.Visible = true;
                                 btnCancel.Visible = true;
                             }
                         }
@@ -301,7 +301,7 @@ namespace DeploymentWizard
 					    lblCaption.Text = "Downloading failed. Please try again. View log for details.";
 					    lblCaption.Refresh();
 					    this.Refresh();
-					    btnStart.Visible = true;
+					    btnViewLog.Visible = true;
                         btnCancel.Visible = true;
 				    }
                 }
@@ -564,7 +564,7 @@ namespace DeploymentWizard
         /// PUBLIC_SERVER_URL. If no row matches, it uses server id 1. It returns 1 on success and
         /// -1 with sErr set when the encryption or the write fails or on an exception.
         /// </summary>
-        private int WritePublicServerURLToConfig(string d_sServerURL, ref string sErr)
+        private int WritePublicServerURLToConfig(string vsServerURL, ref string sErr)
         {
             int retVal = -1;
             string[] sQuery = new string[1];
@@ -572,7 +572,7 @@ namespace DeploymentWizard
             string sEXT_Server_URL = string.Empty, sEncrypted = string.Empty, sCommonPath = string.Empty;
             try
             {
-                sQuery[0] = "*,SELECT EXT_SERVER_URL FROM SERVER_MST WHERE SERVER_URL = '" + oTools.CompileSQL(d_sServerURL) + "'";
+                sQuery[0] = "*,SELECT EXT_SERVER_URL FROM SERVER_MST WHERE SERVER_URL = '" + oTools.CompileSQL(vsServerURL) + "'";
                 retVal = oTools.GetData(oTools.Native, sQuery, ref rsResultSet, ref sErr);
                 // If the query returns no table, nothing is written, but the method still returns
                 // 1.
@@ -614,13 +614,13 @@ namespace DeploymentWizard
 		/// 1 unless an exception is thrown. Keys that are missing are left to
 		/// GetPrivateProfileString to handle.
 		/// </summary>
-		private int GetProxyDetails(ref string rsURL,ref string rsPublicURL,ref string rsProxyURL,ref string rsProxyUserName,ref string rsProxyPassword, ref string rsloginsrid,ref string rsTargetpath,ref string rsErr)
+		private int GetProxyDetails(ref string rsURL,ref string rsPublicURL,ref string rsProxyURL,ref string rsProxyUserName,ref string rsProxyPassword, ref string rsServerName,ref string rsTargetpath,ref string rsErr)
 		{
 			try
 			{
                 string sFileName = Application.StartupPath + "\\Wrench.ini";
 
-                oTools.GetPrivateProfileString("INSTALLATION", "SERVERNAME", sFileName, ref rsloginsrid, ref rsErr);
+                oTools.GetPrivateProfileString("INSTALLATION", "SERVERNAME", sFileName, ref rsServerName, ref rsErr);
                 oTools.GetPrivateProfileString("INSTALLATION", "TARGET", sFileName, ref rsTargetpath, ref rsErr);
                 oTools.GetPrivateProfileString("SERVER", "URL", sFileName, ref rsURL, ref rsErr);
                 oTools.GetPrivateProfileString("SERVER", "PUBLIC_URL", sFileName , ref rsPublicURL, ref rsErr);
@@ -654,10 +654,10 @@ namespace DeploymentWizard
 		}
 
 		/// <summary>
-		/// This button is labelled View Log. It opens the update log through its file association
-		/// and then exits. If the log file does not exist, nothing happens.
+		/// Opens the update log through its file association and then exits. If the log file does
+		/// not exist, nothing happens.
 		/// </summary>
-		private void btnStart_Click(object sender, System.EventArgs e)
+		private void btnViewLog_Click(object sender, System.EventArgs e)
 		{
             try
             {
@@ -730,7 +730,7 @@ namespace DeploymentWizard
 			this.pictureBox2 = new System.Windows.Forms.PictureBox();
 			this.lblCaption = new System.Windows.Forms.Label();
 			this.timer1 = new System.Windows.Forms.Timer(this.components);
-			this.btnStart = new System.Windows.Forms.Button();
+			this.btnViewLog = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
@@ -779,18 +779,18 @@ namespace DeploymentWizard
 			this.timer1.Interval = 1000;
 			this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
 			// 
-			// btnStart
+			// btnViewLog
 			// 
-			this.btnStart.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.btnStart.Location = new System.Drawing.Point(339, 303);
-			this.btnStart.Name = "btnStart";
-			this.btnStart.Size = new System.Drawing.Size(75, 23);
-			this.btnStart.TabIndex = 71;
-			this.btnStart.Text = "&View Log";
-			this.btnStart.UseVisualStyleBackColor = true;
-			this.btnStart.UseWaitCursor = true;
-			this.btnStart.Visible = false;
-			this.btnStart.Click += new System.EventHandler(this.btnStart_Click);
+			this.btnViewLog.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.btnViewLog.Location = new System.Drawing.Point(339, 303);
+			this.btnViewLog.Name = "btnViewLog";
+			this.btnViewLog.Size = new System.Drawing.Size(75, 23);
+			this.btnViewLog.TabIndex = 71;
+			this.btnViewLog.Text = "&View Log";
+			this.btnViewLog.UseVisualStyleBackColor = true;
+			this.btnViewLog.UseWaitCursor = true;
+			this.btnViewLog.Visible = false;
+			this.btnViewLog.Click += new System.EventHandler(this.btnViewLog_Click);
 			// 
 			// btnCancel
 			// 
@@ -812,7 +812,7 @@ namespace DeploymentWizard
 			this.BackColor = System.Drawing.SystemColors.ActiveCaption;
 			this.ClientSize = new System.Drawing.Size(501, 335);
 			this.Controls.Add(this.btnCancel);
-			this.Controls.Add(this.btnStart);
+			this.Controls.Add(this.btnViewLog);
 			this.Controls.Add(this.lblCaption);
 			this.Controls.Add(this.pictureBox2);
 			this.Controls.Add(this.pictureBox1);

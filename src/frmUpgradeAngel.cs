@@ -486,7 +486,7 @@ namespace DeploymentWizard
 		/// when the encryption or the write fails or an exception is caught, with sErr holding its
 		/// message; otherwise returns 1, even when nothing was found.
 		/// </summary>
-		private int WritePublicServerURLToConfig(string d_sServerURL, ref string sErr)
+		private int WritePublicServerURLToConfig(string vsServerURL, ref string sErr)
 		{
 			int iRetVal = -1;
 			string[] saParam=new string[1];
@@ -497,7 +497,7 @@ namespace DeploymentWizard
 			
 			try
 			{
-				saParam[0] = "*,SELECT EXT_SERVER_URL FROM SERVER_MST WHERE SERVER_URL = '" + (d_sServerURL == null ? string.Empty : d_sServerURL.Replace("'", "''")) + "'";
+				saParam[0] = "*,SELECT EXT_SERVER_URL FROM SERVER_MST WHERE SERVER_URL = '" + (vsServerURL == null ? string.Empty : vsServerURL.Replace("'", "''")) + "'";
 				iRetVal = oTools.GetData(oTools.Native, saParam, ref dsInput, ref sErr);
 
 				if (dsInput != null && dsInput.Tables.Count > 0) 

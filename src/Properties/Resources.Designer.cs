@@ -44,9 +44,9 @@ namespace DeploymentWizard.Properties {
             }
         }
         
-        internal static System.Drawing.Bitmap opt2 {
+        internal static System.Drawing.Bitmap Background {
             get {
-                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("opt2")));
+                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("Background")));
             }
         }
         

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 namespace DeploymentWizard
 {
-    public class WidowsXP
+    public class WindowsXP
     {
         #region XP Manifest Processing
         /// <summary>
