@@ -32,7 +32,7 @@ namespace DeploymentWizard
             if (veShortCutFor == EShortCutFor.UPGRADE_ANGEL)
                 return CConstants.IDS_APPLICATION_FULL_PATH;
             else
-                return CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT + ".exe";
+                return CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT_EXE;
         }
 
         /// <summary>

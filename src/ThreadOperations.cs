@@ -337,7 +337,7 @@ namespace DeploymentWizard
                         {
                             siteUrl = Path.Combine(serverVaultPath, "CLIENT_FILES", sComponent);
 
-                            if (drComponent["FILE_TYPE"].ToString().Trim() == "2")
+                            if (drComponent["FILE_TYPE"].ToString().Trim() == ((int)eFileType.RESX).ToString())
                             {
                                 if (sComponent.ToUpper() != "WIND.EXE" && sComponent.ToUpper() != "UPGRADEANGEL.EXE")
                                 {
@@ -693,7 +693,7 @@ namespace DeploymentWizard
                         RefreshControls(i, iEnd, 0, "Removing..." + dr["VI_COMPONENT"].ToString());
                     }
                     File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML);
-                    File.Delete(CConstants.IDS_STARTUP_PATH + "\\Version.xml");
+                    File.Delete(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_VERSION_XML);
                     UpdateRegistry(false);
                     RefreshControls(0, 0, 1, "Successfully uninstalled Wrench Enterprise.");
                 }

@@ -195,7 +195,7 @@ namespace DeploymentWizard
 
                 if (eReadFromObject == CConstants.EReadFrom.CONFIG_FILE)
                 {
-                    sFilePath = CConstants.IDS_STARTUP_PATH + "\\WrenchConfig.xml";
+                    sFilePath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
 
                     // Each read overwrites iRetVal and sErr, so only the last call's result
                     // survives. A missing key leaves its value empty rather than stopping the
@@ -402,7 +402,7 @@ namespace DeploymentWizard
                 if (btnStart.Text == "&Start Wrench")
                 {
                     // If the executable is missing, nothing happens and the form stays open.
-                    if (File.Exists(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT + ".exe"))
+                    if (File.Exists(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT_EXE))
                     {
                         if (chkStartUp.Checked)
                         {
@@ -415,7 +415,7 @@ namespace DeploymentWizard
                             CShortCutManager.ManageShortCut(EShortCutAt.START_UP, EShortCutFor.UPGRADE_ANGEL, false);
                         }
 
-                        oProcess = Process.Start(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT + ".exe");
+                        oProcess = Process.Start(CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_WRENCH_ENT_EXE);
                         if (oProcess == null)
                         {
                             MessageBox.Show(CConstants.IDS_WRENCH_ENT_REG_DISPLAY + " cannot be started...", oTools.ApplicationName, MessageBoxButtons.OK);

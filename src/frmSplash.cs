@@ -71,7 +71,7 @@ namespace DeploymentWizard
                     }
                     else
                     {
-                        Process[] aWRenchEntProcess = Process.GetProcessesByName("WrenchENT");
+                        Process[] aWRenchEntProcess = Process.GetProcessesByName(CConstants.IDS_WRENCH_ENT);
                         if (aWRenchEntProcess.Length > 0)
                         {
                             iProcessCount = 0;
@@ -159,8 +159,7 @@ namespace DeploymentWizard
                         // failure is logged and View Log and Cancel are shown.
                         if (oKeyPresent == null) // .Net framework 4 is not present in the system
                         {
-                            string sFramework4 = string.Empty;
-                            sFramework4 = "en_.net_framework_4_full_x86_x64_508940.exe";
+                            string sFramework4 = "en_.net_framework_4_full_x86_x64_508940.exe";
                             // Check whether .Net framework 4 installation file is present or not.
                             if (File.Exists(CConstants.IDS_STARTUP_PATH + "\\" + sFramework4))
                             {
@@ -174,11 +173,9 @@ namespace DeploymentWizard
                                 sFramework4 = Path.GetFileNameWithoutExtension(sFramework4);
                                 p.StartInfo.FileName = "cmd.exe";
                                 p.StartInfo.WorkingDirectory = CConstants.IDS_STARTUP_PATH;
-                                string s = sFramework4;
-                                string install = @"/passive";
                                 // Example: this builds " /c
                                 // en_.net_framework_4_full_x86_x64_508940 /passive".
-                                p.StartInfo.Arguments = " /c " + s + " " + install;
+                                p.StartInfo.Arguments = " /c " + sFramework4 + " /passive";
                                 
                                 // UseShellExecute must be false for the redirect flags below to be
                                 // allowed.
@@ -341,7 +338,7 @@ namespace DeploymentWizard
 				RefreshControls(0,999,0,"Checking for new updates...");
                 if (eReadFromObject == CConstants.EReadFrom.CONFIG_FILE)
                 {
-                    sCommonPath = CConstants.IDS_STARTUP_PATH + "\\WrenchConfig.xml";
+                    sCommonPath = CConstants.IDS_STARTUP_PATH + "\\" + CConstants.IDS_CONFIG_XML;
                     iRetVal = Manager.ReadData("SERVER", "SERVER_URL", ref sEncrypted_URL, sCommonPath, ref sErr);
                     iRetVal = Manager.ReadData("SERVER", "PUBLIC_SERVER_URL", ref sEncrypted_EXT_URL, sCommonPath , ref sErr);
                     iRetVal = Manager.ReadData("SERVER", "PROXY_URL", ref sEncrypted_PROXYURL, sCommonPath , ref sErr);
@@ -704,9 +701,9 @@ namespace DeploymentWizard
 		{
 			lblCaption.Visible = false;
 			// The label position is offset from the picture box, so the text lands where the label
-			// sits. The float.Parse round trip gives the same value as a direct cast.
+			// sits.
 			using (SolidBrush oBrush = new SolidBrush(lblCaption.ForeColor))
-				e.Graphics.DrawString(lblCaption.Text,lblCaption.Font,oBrush,float.Parse(Convert.ToString(lblCaption.Left - pictureBox1.Left)),float.Parse(Convert.ToString(lblCaption.Top - pictureBox1.Top)));
+				e.Graphics.DrawString(lblCaption.Text,lblCaption.Font,oBrush,lblCaption.Left - pictureBox1.Left,lblCaption.Top - pictureBox1.Top);
 		}
 
 		#region - Disposing the Form -
